@@ -1,0 +1,12 @@
+namespace Delaunay.LR
+{
+	/// <summary>
+	/// Only two values, so code taking a Side has no neutral case.
+	/// </summary>
+	public enum Side
+	{
+		LEFT,
+		RIGHT
+	}
+	
+}

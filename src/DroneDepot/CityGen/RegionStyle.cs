@@ -1,0 +1,16 @@
+using UnityEngine;
+using Galnefen;
+
+
+namespace DroneDepot.CityGen
+{
+    /// <summary>
+    /// None is value zero, so an unset field reads as None.
+    /// </summary>
+    public enum RegionStyle
+    {
+        None,
+        DenseGrid,
+        MediumGrid
+    }
+}

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Galnefen;
+using Vodeo;
 
 namespace DroneDepot.CityGen
 {

@@ -8,7 +8,6 @@ using Delaunay;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using ClipperLib;
-using UnityEngine.Rendering;
 using Vodeo;
 
 namespace DroneDepot.CityGen

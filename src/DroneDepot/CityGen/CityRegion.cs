@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Galnefen;
+using Vodeo;
 using System.Linq;
 
 namespace DroneDepot.CityGen

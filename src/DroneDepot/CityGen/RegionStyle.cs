@@ -1,5 +1,5 @@
 using UnityEngine;
-using Galnefen;
+using Vodeo;
 
 
 namespace DroneDepot.CityGen

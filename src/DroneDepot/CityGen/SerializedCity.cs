@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using DroneDepot.CityGen;
-using Galnefen;
+using Vodeo;
 
 
 namespace DroneDepot.CityGen

@@ -6,7 +6,7 @@ using UnityEngine.InputSystem;
 using System.Linq;
 using Delaunay.LR;
 using System;
-using Galnefen;
+using Vodeo;
 
 namespace DroneDepot.City.OldGenerator
 {
@@ -426,7 +426,7 @@ namespace DroneDepot.City.OldGenerator
                     {
                         // Side is chosen by the direction from the lot center to the connection
                         // center. A taken side falls back to the other one.
-                        if (Galnefen.VoHelp.WrapAngle(Galnefen.VoHelp2D.GetAngle(c.center - center)) < 0)
+                        if (Vodeo.VoHelp.WrapAngle(Vodeo.VoHelp2D.GetAngle(c.center - center)) < 0)
                         {
                             if (c.leftLot == null)
                                 c.leftLot = lotFinder;

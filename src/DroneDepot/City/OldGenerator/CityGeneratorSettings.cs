@@ -4,10 +4,10 @@ namespace DroneDepot.City.OldGenerator
 {
     public class CityGeneratorSettings : ScriptableObject
     {
-        public int numClusters;
-        public int minPointsPerCluster;
-        public int maxPointsPerCluster;
-        public float highwayWidthAdd;
+        public int numClusters = 3;
+        public int minPointsPerCluster = 5;
+        public int maxPointsPerCluster = 10;
+        public float highwayWidthAdd = 0.1f;
 
         [Header("Debug")]
         public bool drawPoints;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Galnefen;
+using Vodeo;
 using UnityEngine;
 using System.Linq;
 

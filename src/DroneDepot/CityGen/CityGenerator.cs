@@ -254,10 +254,9 @@ namespace DroneDepot.CityGen
                 int jCount = riverBez2.points.Count;
                 for (int j = 0; j < jCount; j++)
                 {
-                    // t goes up to (count - 1) / count and never reaches 1. With 4 points the
-                    // blends are 0, 0.25, 0.5 and 0.75, so the last point gets only three quarters
-                    // of the end width.
-                    float t = Mathf.Clamp01((float)j / jCount);
+                    // t runs from 0 at the first point to 1 at the last. With 4 points the blends
+                    // are 0, 1/3, 2/3 and 1, so the last point gets the whole end width.
+                    float t = Mathf.Clamp01((float)j / (jCount - 1));
                     riverBez2.points[j] += Vector2.Lerp(riverWidth0, riverWidth1, t);
                 }
 
@@ -445,16 +444,16 @@ namespace DroneDepot.CityGen
                             Vector2 prevP = p0;
                             outlineIndex++;
                             // The loop goes up to Count + 1, so the chain can wrap around to
-                            // vertex 0. When a long side is found, outlineIndex steps back one so
-                            // the outer loop then handles that long side from the last short
-                            // vertex.
+                            // vertex 0. When a long side is found, outlineIndex steps back two, so
+                            // that after its own increment the outer loop handles that long side
+                            // from the last short vertex.
                             for (; outlineIndex < intersectGeo.Count + 1; outlineIndex++)
                             {
                                 p0 = intersectGeo[(outlineIndex).WrapCount(intersectGeo.Count)];
                                 delta = prevP - p0;
                                 if (delta.magnitude > minEdgeLength)
                                 {
-                                    outlineIndex--;
+                                    outlineIndex -= 2;
                                     break;
                                 }
                                 newEdge.path.Add(p0);
@@ -1259,14 +1258,13 @@ namespace DroneDepot.CityGen
                     {
                         returnPaths.Add(path.GetRange(start, count));
                     }
-                    atIndex = rs.Item2;
+                    atIndex = rs.Item2 + 1;
                 }
-                // Adds the remaining tail after the last range. count stops one short of the final
-                // vertex.
-                if (atIndex < path.Count - 1)
+                // Adds the remaining tail after the last range, from its last vertex to the end.
+                if (atIndex < path.Count)
                 {
                     int start = atIndex - 1;
-                    int count = path.Count - 1 - start;
+                    int count = path.Count - start;
                     returnPaths.Add(path.GetRange(start, count));
                 }
             }

@@ -19,7 +19,8 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Runs action with this context current, as the engine runs a script's messages.
+        /// Runs action with this context current, as the engine runs a script's messages: an
+        /// exception is logged, and the frames go on.
         /// </summary>
         public void Run(Action action)
         {
@@ -28,6 +29,10 @@ namespace UnityEngine
             try
             {
                 action();
+            }
+            catch (Exception e)
+            {
+                Debug.LogError(e);
             }
             finally
             {

@@ -518,6 +518,15 @@ namespace DroneDepot.City.OldGenerator
                         }
                     }
                 }
+
+                // Large lots get rows of small buildings, compact middling ones are sliced, and
+                // the rest hold one building.
+                if (lot.polygon.area >= settings.sizeDenseThreshold)
+                    lot.GenerateBuildingsSmall();
+                else if (lot.polygon.area >= settings.sizeSliceThreshold && lot.polygon.ppScore >= settings.slicePPThreshold)
+                    lot.GenerateBuildingsSlice();
+                else
+                    lot.GenerateBuildingSingle();
             }
         }
 

@@ -19,7 +19,7 @@ namespace CityHost
     /// </summary>
     public class Host
     {
-        public readonly MonoBehaviour script;
+        private readonly MonoBehaviour script;
         private readonly FrameSynchronizationContext frames = new FrameSynchronizationContext();
 
         public static int Main(string[] args)
@@ -122,7 +122,7 @@ namespace CityHost
         /// <summary>
         /// Turns every draw flag on and records what OnDrawGizmos draws.
         /// </summary>
-        public List<Gizmos.Shape> DrawGizmos()
+        private List<Gizmos.Shape> DrawGizmos()
         {
             object flags = script is CityGeneratorOld old ? old.settings : script;
             foreach (FieldInfo field in flags.GetType().GetFields())

@@ -134,7 +134,7 @@ namespace CityHost
             }
             Gizmos.drawn.Clear();
             frames.Run(() => script.SendMessage("OnDrawGizmos"));
-            return new List<Gizmos.Shape>(Gizmos.drawn);
+            return Gizmos.drawn;
         }
 
         /// <summary>
@@ -145,7 +145,8 @@ namespace CityHost
             float minX = float.MaxValue, minY = float.MaxValue, maxX = float.MinValue, maxY = float.MinValue;
             foreach (Gizmos.Shape shape in shapes)
             {
-                foreach (Vector3 point in new[] { shape.start, shape.end })
+                // A sphere has only its centre.
+                foreach (Vector3 point in shape.radius == 0 ? new[] { shape.start, shape.end } : new[] { shape.start })
                 {
                     minX = Math.Min(minX, point.x - shape.radius);
                     minY = Math.Min(minY, point.y - shape.radius);

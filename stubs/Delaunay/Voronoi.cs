@@ -48,9 +48,8 @@ namespace Delaunay
                     // Both cells beside an edge hold it, each running its own way.
                     Vector2Int key0 = Key(p0);
                     Vector2Int key1 = Key(p1);
-                    bool isNew = key0.x < key1.x || (key0.x == key1.x && key0.y < key1.y)
-                        ? seen.Add((key0, key1)) : seen.Add((key1, key0));
-                    if (!onBounds && isNew)
+                    bool forward = key0.x < key1.x || (key0.x == key1.x && key0.y < key1.y);
+                    if (seen.Add(forward ? (key0, key1) : (key1, key0)) && !onBounds)
                     {
                         edges.Add(new LineSegment(p0, p1));
                     }

@@ -165,7 +165,6 @@ namespace DroneDepot.CityGen
             // single shape after simplifying.
             while (tryCount < 20)
             {
-                tryCount++;
                 bool failed = true;
                 // The inner loop allows up to 20 picks of sides and endpoints. It ends as soon as
                 // every noise pass left all control points on the map.
@@ -294,9 +293,11 @@ namespace DroneDepot.CityGen
                         }
                     }
                 }
+                tryCount++;
             }
-            // tryCount reaches 20 only when every attempt failed. Generation then stops with no
-            // city and clears isGenerating, so a later run can start.
+            // An attempt is counted only once it has failed, so a river found on the 20th attempt
+            // leaves tryCount at 19. tryCount reaches 20 only when all 20 attempts failed.
+            // Generation then stops with no city and clears isGenerating, so a later run can start.
             if (tryCount == 20)
             {
                 riverOutline = null;

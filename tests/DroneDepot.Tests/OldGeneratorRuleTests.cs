@@ -111,6 +111,26 @@ namespace DroneDepot.Tests
         }
 
         [Fact]
+        public void ALotCornerInsideAnIntersectionIsCutOff()
+        {
+            CityGeneratorOld old = OldGeneratorTests.OldMap();
+            new Host(old);
+            // Plain links only; the corner at the top is wider than 120 degrees, so its inset
+            // point lies within half a road width of the node.
+            var lotFinder = new LotFinder();
+            lotFinder.mapNodes.AddRange(new[] { new Vector2(0, 0), new Vector2(10, 0), new Vector2(10, 10), new Vector2(5, 12), new Vector2(0, 10) }
+                .Select(p => new MapNode(p)));
+            for (int i = 0; i < 5; i++)
+            {
+                MapConnection.Connect(lotFinder.mapNodes[i], lotFinder.mapNodes[(i + 1) % 5], old);
+            }
+
+            lotFinder.CalculatePolygon();
+            Assert.Equal(6, lotFinder.polygon.count);
+            Assert.All(lotFinder.polygon.points, p => Assert.True((p - new Vector2(5, 12)).magnitude >= old.settings.roadWidth * 0.5f - 0.001f));
+        }
+
+        [Fact]
         public void LocationOnRoadLiesOnItSnapsToANodeOrIsTooFar()
         {
             CityGeneratorOld.I = OldGeneratorTests.OldMap();
@@ -123,6 +143,8 @@ namespace DroneDepot.Tests
             Assert.True(onRoad.GetPosition() == new Vector2(5, 0));
             Assert.Same(start, road.GetLocationOnRoad(new Vector2(-3, 0.5f)).node);
             Assert.Same(end, road.GetLocationOnRoad(new Vector2(12, 0)).node);
+            // Half way along the road lies half way between the nodes.
+            Assert.Equal(5, road.GetPosition(0.5f).x, 3);
             Assert.Null(road.GetLocationOnRoad(new Vector2(5, 3), 1f));
             Assert.NotNull(road.GetLocationOnRoad(new Vector2(5, 3), 4f));
         }

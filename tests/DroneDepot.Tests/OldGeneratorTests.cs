@@ -75,6 +75,23 @@ namespace DroneDepot.Tests
         }
 
         [Fact]
+        public void EachClusterHasItsOwnTriesAndClustersThatCannotFitStopTheMap()
+        {
+            // A hundred clusters take a hundred tries at least, and all find a place.
+            CityGeneratorOld old = OldMap();
+            old.settings.numClusters = 100;
+            old.settings.minClusterRadius = old.settings.maxClusterRadius = 1;
+            var host = new Host(old);
+            Assert.Equal(100, Get<List<Cluster>>(old, "clusters").Count);
+            Assert.DoesNotContain("clusters failed", log);
+
+            // Two clusters this big never fit side by side on the map.
+            old.settings.minClusterRadius = old.settings.maxClusterRadius = 15;
+            host.Run("press a");
+            Assert.Contains("clusters failed", log);
+        }
+
+        [Fact]
         public void AnyKeyBuildsANewMap()
         {
             CityGeneratorOld old = OldMap();

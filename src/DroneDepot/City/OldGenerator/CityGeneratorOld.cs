@@ -54,20 +54,21 @@ namespace DroneDepot.City.OldGenerator
         /// Builds clusters, points, the Voronoi graph, border edges, river, highways, roads and
         /// lots, in that order. Later steps read the state earlier steps leave.
         /// </summary>
-        private void GenerateVoronoi()
+        private void GenerateVoronoi(int restarts = 0)
         {
             int safety = 0;
             int clusterCount = 0;
             do
             {
-                // The counter is reset per attempt, so only the last cluster's placement decides
-                // whether the outer loop retries.
+                // Each cluster gets 100 tries of its own. One that runs out of them stops the
+                // attempt, and the outer loop retries.
                 safety = 0;
                 clusters = new List<Cluster>();
-                for (int i = 0; i < settings.numClusters; i++)
+                for (int i = 0; i < settings.numClusters && safety < 100; i++)
                 {
                     float radius = 0f;
                     Vector2 c = Vector2.zero;
+                    safety = 0;
                     do
                     {
                         radius = UnityEngine.Random.Range(settings.minClusterRadius, settings.maxClusterRadius);
@@ -85,11 +86,14 @@ namespace DroneDepot.City.OldGenerator
                 clusterCount++;
             } while (safety >= 100 && clusterCount < 20);
 
-            // After 20 failed attempts the method starts over by recursion, which has no depth
-            // limit.
+            // After 20 failed attempts the method starts over by recursion, up to 10 times. Then
+            // the clusters don't fit on the map, and generation stops.
             if (clusterCount >= 20)
             {
-                GenerateVoronoi();
+                if (restarts < 10)
+                    GenerateVoronoi(restarts + 1);
+                else
+                    Debug.LogWarning("clusters failed");
                 return;
             }
 
@@ -340,10 +344,10 @@ namespace DroneDepot.City.OldGenerator
 
             foreach (var cluster in clusters)
             {
-                // This shuffles a throwaway copy, so the loop below still visits clusters in list
-                // order.
-                new List<Cluster>(clusters).Shuffle();
-                foreach (var otherCluster in clusters)
+                // The other clusters are visited in a random order.
+                var shuffled = new List<Cluster>(clusters);
+                shuffled.Shuffle();
+                foreach (var otherCluster in shuffled)
                 {
                     if (cluster == otherCluster) continue;//itself
                     if (cluster.connections.Contains(otherCluster)) continue;//already highway;

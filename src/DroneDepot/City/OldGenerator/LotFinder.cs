@@ -113,7 +113,7 @@ namespace DroneDepot.City.OldGenerator
                 Vector2 mid = -((delta1 + delta2) * 0.5f).normalized;
 
                 Vector2 mMid1 = new Vector2(mid.y, -mid.x);
-                float intersectionRadiusPivot = pivotNode.GetMaxConnectionWidth() * 0.5f;
+                float intersectionRadiusPivot = (pivotNode.GetMaxConnectionWidth() + settings.roadWidth) * 0.5f;
 
                 Vector2 mFrom = pivotNode.point - mid * intersectionRadiusPivot + mMid1 * 5;
                 Vector2 mTo = pivotNode.point - mid * intersectionRadiusPivot - mMid1 * 5;

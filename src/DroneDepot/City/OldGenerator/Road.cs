@@ -32,9 +32,9 @@ namespace DroneDepot.City.OldGenerator
             this.node1 = node1;
             this.node2 = node2;
             this.width = width;
-            // Length covers node centre to node centre, through both node radii, so parameter 0..1
-            // spans node point to node point.
-            this.length = (node1.point - node2.point).magnitude + node1.radius + node2.radius;
+            // Length is node centre to node centre, both node radii lying inside it, so parameter
+            // 0..1 spans node point to node point.
+            this.length = (node1.point - node2.point).magnitude;
 
             node1.AddRoad(this);
             node2.AddRoad(this);

@@ -105,6 +105,16 @@ namespace DroneDepot.Tests
             Assert.Equal(2, Regex.Matches(log, "Complete!").Count);
             Assert.NotSame(first, city.saveState);
             Assert.Equal(first.ToJson(false), city.saveState.ToJson(false));
+
+            // A run that throws (a river with no width) is logged, and Space starts another.
+            city.riverWidthStart = city.riverWidthEnd = 0;
+            host.Run("press space");
+            host.Run("wait");
+            Assert.Contains("Error:", log);
+            city.riverWidthStart = city.riverWidthEnd = 10;
+            host.Run("press space");
+            host.Run("wait");
+            Assert.Equal(3, Regex.Matches(log, "Complete!").Count);
         }
 
         [Fact]

@@ -82,6 +82,10 @@ namespace DroneDepot.CityGen
                 path.points.Add(p1);
             }
 
+            // A path with no segments stays empty.
+            if (path.points.Count == 0)
+                return path;
+
             // Pins the first and last control points onto their anchors so the path keeps its
             // original end direction and endpoints.
             path.points[1] = path.points[0];

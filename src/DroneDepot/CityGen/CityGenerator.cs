@@ -116,6 +116,7 @@ namespace DroneDepot.CityGen
             catch (Exception e)
             {
                 e.HandleException();
+                isGenerating = false;
             }
         }
 

@@ -131,8 +131,8 @@ namespace DroneDepot.CityGen
                     }
                     else if (VoHelp.IsClose(axis.endPoint, startP))
                     {
-                        // Stops before index 0 so the shared joint point is not added twice.
-                        for (int i = axis.path.Count - 1; i > 0; i--)
+                        // Starts before the last index so the shared joint point is not added twice.
+                        for (int i = axis.path.Count - 2; i >= 0; i--)
                         {
                             path.Add(axis.path[i]);
                         }

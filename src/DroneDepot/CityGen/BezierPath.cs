@@ -111,10 +111,7 @@ namespace DroneDepot.CityGen
 
             Vector2 GetNoisyCenter(Vector2 p0, Vector2 p1)
             {
-                var delta = (p0 + p1) * .5f;
-                var dir = p1 - p0;
-
-                return delta;
+                return (p0 + p1) * .5f;
             }
             
             return path;

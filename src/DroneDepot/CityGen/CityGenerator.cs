@@ -169,7 +169,7 @@ namespace DroneDepot.CityGen
                 bool failed = true;
                 // The inner loop allows up to 20 picks of sides and endpoints. It ends as soon as
                 // every noise pass left all control points on the map.
-                for (int dideration = 0; failed && dideration < 20; dideration++)
+                for (int pick = 0; failed && pick < 20; pick++)
                 {
                     int riverEdge0 = edgesDeck.Draw();
                     // The end side is the one opposite the start side, so the river always crosses
@@ -263,7 +263,7 @@ namespace DroneDepot.CityGen
                 // This second round of noise is applied to each bank on its own, so the river
                 // width wobbles along its length. These points are not checked against the map
                 // bounds.
-                for (int rectoo = 0; rectoo < riverNoiseRepeat2; rectoo++)
+                for (int noise = 0; noise < riverNoiseRepeat2; noise++)
                 {
                     riverBez1 = BezierPath.AddNoise(riverBez1, riverMeanderIntensity2);
                     riverBez2 = BezierPath.AddNoise(riverBez2, riverMeanderIntensity2);
@@ -657,15 +657,15 @@ namespace DroneDepot.CityGen
                     // next
                     if (index < road.junctions.Count - 1)
                     {
-                        JunctionPoint prev = road.junctions[index + 1];
-                        if (prev.junction.node == null)
+                        JunctionPoint next = road.junctions[index + 1];
+                        if (next.junction.node == null)
                         {
-                            prev.junction.node = AddNode(prev.junction);
+                            next.junction.node = AddNode(next.junction);
                         }
-                        if (!AreNodesConnected(prev.junction.node, junction.node))
+                        if (!AreNodesConnected(next.junction.node, junction.node))
                         {
-                            List<Vector2> path = VoHelp2D.ClipPath(road.path, jp.roadP, prev.roadP);
-                            AddConnection(path, jp.junction.node, prev.junction.node, road);
+                            List<Vector2> path = VoHelp2D.ClipPath(road.path, jp.roadP, next.roadP);
+                            AddConnection(path, jp.junction.node, next.junction.node, road);
                         }
                     }
                 }
@@ -1022,13 +1022,13 @@ namespace DroneDepot.CityGen
 
                 Debug.Log("Medium Grid: Populate Roads");
 
-                int countz = 0;
+                int roadCount = 0;
                 foreach (List<Vector2> c in constrained)
                 {
                     // Grid streets always have 1 lane and speed 1.
                     AddRoad(c, 1, 1f);
-                    countz++;
-                    if (countz % 100 == 0)
+                    roadCount++;
+                    if (roadCount % 100 == 0)
                     {
                         await AsyncUtils.WaitOneFrame();
                     }
@@ -1176,30 +1176,30 @@ namespace DroneDepot.CityGen
 
                 int startIndex = -1; 
                 int endIndex = -2;
-                bool invalid = false;
+                bool inRange = false;
                 foreach (int vertIndex in vertList)
                 {
                     // Repeated indices, which come from several close vertices on the other path,
                     // are skipped.
                     if (vertIndex != endIndex)
                     {
-                        if (invalid)
+                        if (inRange)
                         {
                             if (vertIndex != endIndex + 1)
                             {
                                 removeStrings.Add((startIndex, endIndex));
-                                invalid = false;
+                                inRange = false;
                             }
                         }
                         else if (vertIndex == endIndex + 1)
                         {
                             startIndex = endIndex;
-                            invalid = true;
+                            inRange = true;
                         }
                         endIndex = vertIndex;
                     }
                 }
-                if (invalid)
+                if (inRange)
                 {
                     removeStrings.Add((startIndex, endIndex));
                 }
@@ -1354,32 +1354,31 @@ namespace DroneDepot.CityGen
                         // Junction cells next to each other are combined into one junction. If
                         // this cell touches several junctions, they are all replaced by one new
                         // junction, and every cell they covered is pointed at it.
-                        var hoods = GetNearbyJunctions(gridCoords);
-                        if (hoods.Count == 0)
+                        var nearbyJunctions = GetNearbyJunctions(gridCoords);
+                        if (nearbyJunctions.Count == 0)
                         {
                             cell.junction = new Junction();
                             allJunctions.Add(cell.junction);
                         }
-                        else if (hoods.Count == 1)
+                        else if (nearbyJunctions.Count == 1)
                         {
-                            Junction h = hoods.First();
-                            cell.junction = h;
+                            cell.junction = nearbyJunctions.First();
                         }
                         else
                         {
-                            Junction newHood = new Junction();
-                            foreach (Junction oldHood in hoods)
+                            Junction newJunction = new Junction();
+                            foreach (Junction oldJunction in nearbyJunctions)
                             {
-                                allJunctions.Remove(oldHood);
-                                newHood.roads.UnionWith(oldHood.roads);
-                                newHood.coords.UnionWith(oldHood.coords);
+                                allJunctions.Remove(oldJunction);
+                                newJunction.roads.UnionWith(oldJunction.roads);
+                                newJunction.coords.UnionWith(oldJunction.coords);
                             }
-                            foreach (Vector2Int coords in newHood.coords)
+                            foreach (Vector2Int coords in newJunction.coords)
                             {
-                                grid[coords.x, coords.y].junction = newHood;
+                                grid[coords.x, coords.y].junction = newJunction;
                             }
-                            cell.junction = newHood;
-                            allJunctions.Add(newHood);
+                            cell.junction = newJunction;
+                            allJunctions.Add(newJunction);
                         }
                         // The road that already owned the cell is added too. Clearing cell.road
                         // afterwards stops the same cell from being counted as a crossing again.

@@ -113,32 +113,32 @@ namespace DroneDepot.CityGen
                 var startP = edges[0].path[0];
 
                 int firstDir = 1;
-                int edge = 0;
+                int edgeIndex = 0;
                 int count = 0;
                 
                 while (count < edges.Count)
                 {
-                    var axis = edges[edge.WrapCount(edges.Count)];
-                    if (VoHelp.IsClose(axis.startPoint, startP))
+                    var edge = edges[edgeIndex.WrapCount(edges.Count)];
+                    if (VoHelp.IsClose(edge.startPoint, startP))
                     {
-                        for (int i = 0; i < axis.path.Count; i++)
+                        for (int i = 0; i < edge.path.Count; i++)
                         {
-                            path.Add(axis.path[i]);
+                            path.Add(edge.path[i]);
                         }
-                        startP = axis.endPoint;
+                        startP = edge.endPoint;
                         count++;
-                        edge += firstDir;
+                        edgeIndex += firstDir;
                     }
-                    else if (VoHelp.IsClose(axis.endPoint, startP))
+                    else if (VoHelp.IsClose(edge.endPoint, startP))
                     {
                         // Starts before the last index so the shared joint point is not added twice.
-                        for (int i = axis.path.Count - 2; i >= 0; i--)
+                        for (int i = edge.path.Count - 2; i >= 0; i--)
                         {
-                            path.Add(axis.path[i]);
+                            path.Add(edge.path[i]);
                         }
-                        startP = axis.startPoint;
+                        startP = edge.startPoint;
                         count++;
-                        edge += firstDir;
+                        edgeIndex += firstDir;
                     }
                     else
                     {
@@ -148,11 +148,11 @@ namespace DroneDepot.CityGen
                         if (firstDir == 1)
                         {
                             firstDir = -1;
-                            edge -= 2;
+                            edgeIndex -= 2;
                         }
                         else
                         {
-                            Debug.LogWarning($"Trying to build outline for incomplete region. Edge #{edges.IndexOf(axis)}");
+                            Debug.LogWarning($"Trying to build outline for incomplete region. Edge #{edges.IndexOf(edge)}");
                             break;
                         }
                     }

@@ -15,7 +15,7 @@ namespace DroneDepot.CityGen
                 var pos = Vector2.zero;
                 foreach(var coord in coords)
                 {
-                    pos += (Vector2)coord;
+                    pos += coord;
                 }
                 return pos / coords.Count;
             }

@@ -39,7 +39,6 @@ namespace DroneDepot.City.OldGenerator
         private void GenerateMap()
         {
             GenerateVoronoi();
-            return;
         }
         private List<Vector2> points;
         private List<LineSegment> edges;
@@ -430,7 +429,7 @@ namespace DroneDepot.City.OldGenerator
                     {
                         // Side is chosen by the direction from the lot center to the connection
                         // center. A taken side falls back to the other one.
-                        if (Vodeo.VoHelp.WrapAngle(Vodeo.VoHelp2D.GetAngle(c.center - center)) < 0)
+                        if (VoHelp.WrapAngle(VoHelp2D.GetAngle(c.center - center)) < 0)
                         {
                             if (c.leftLot == null)
                                 c.leftLot = lotFinder;
@@ -484,11 +483,11 @@ namespace DroneDepot.City.OldGenerator
                             {
                                 // A corner within twice the intersection radius attaches to that
                                 // intersection. The compare is done in squared units.
-                                var checkPoint = roadNode.radius * 2;
-                                checkPoint *= checkPoint;
+                                var maxSqrDist = roadNode.radius * 2;
+                                maxSqrDist *= maxSqrDist;
                                 var vec = roadNode.point - point;
 
-                                if ((vec).sqrMagnitude <= checkPoint)
+                                if (vec.sqrMagnitude <= maxSqrDist)
                                 {
                                     location = new Location(roadNode);
                                     break;
@@ -691,9 +690,9 @@ namespace DroneDepot.City.OldGenerator
             {
                 // Circles overlap when the centers are closer than the sum of the radii; compared
                 // in squared units.
-                var sqT = Mathf.Pow(radius + c.radius, 2);
+                var sqrRadii = Mathf.Pow(radius + c.radius, 2);
 
-                if ((c.center - point).sqrMagnitude < sqT)
+                if ((c.center - point).sqrMagnitude < sqrRadii)
                     return true;
             }
             return false;

@@ -28,24 +28,24 @@ namespace DroneDepot.City.OldGenerator
         /// </summary>
         public List<Road> GetRoads()
         {
-            HashSet<Road> road = new HashSet<Road>();
+            HashSet<Road> roads = new HashSet<Road>();
 
             foreach (Location c in corners)
             {
                 if (c != null)
                 {
-                    if (c.onRoad) road.Add(c.road);
+                    if (c.onRoad) roads.Add(c.road);
                     else
                     {
                         foreach (Road r in c.node.roads)
                         {
-                            road.Add(r);
+                            roads.Add(r);
                         }
                     }
                 }
             }
 
-            return new List<Road>(road);
+            return new List<Road>(roads);
         }
 
         /// <summary>

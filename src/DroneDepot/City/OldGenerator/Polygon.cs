@@ -65,32 +65,32 @@ namespace DroneDepot.City.OldGenerator
                 if (points.Count == 1)
                     return points[0];
 
-                Vector2 a = Vector2.zero;
-                float b = 0;
-                float c = 0, e = 0, j = 0, n = 0, p = 0;
-                int r = 0;
-                for (r = 0; r < points.Count - 1; r++)
+                Vector2 centroid = Vector2.zero;
+                float signedArea = 0;
+                float x0 = 0, y0 = 0, x1 = 0, y1 = 0, cross = 0;
+                int i = 0;
+                for (i = 0; i < points.Count - 1; i++)
                 {
-                    c = points[r].x;
-                    e = points[r].y;
-                    j = points[r + 1].x;
-                    n = points[r + 1].y;
-                    p = (c * n) - (j * e);
-                    b += p;
-                    a.x += (c + j) * p;
-                    a.y += (e + n) * p;
+                    x0 = points[i].x;
+                    y0 = points[i].y;
+                    x1 = points[i + 1].x;
+                    y1 = points[i + 1].y;
+                    cross = (x0 * y1) - (x1 * y0);
+                    signedArea += cross;
+                    centroid.x += (x0 + x1) * cross;
+                    centroid.y += (y0 + y1) * cross;
                 }
-                // After the loop r is the last index, so this adds the closing edge from the last
+                // After the loop i is the last index, so this adds the closing edge from the last
                 // point back to the first.
-                c = points[r].x; e = points[r].y; j = points[0].x; n = points[0].y;
-                p = (c * n) - (j * e);
-                b += p;
-                a.x += (c + j) * p;
-                a.y += (e + n) * p;
-                b *= 0.5f;
-                a.x /= 6 * b;
-                a.y /= 6 * b;
-                return a;
+                x0 = points[i].x; y0 = points[i].y; x1 = points[0].x; y1 = points[0].y;
+                cross = (x0 * y1) - (x1 * y0);
+                signedArea += cross;
+                centroid.x += (x0 + x1) * cross;
+                centroid.y += (y0 + y1) * cross;
+                signedArea *= 0.5f;
+                centroid.x /= 6 * signedArea;
+                centroid.y /= 6 * signedArea;
+                return centroid;
             }
         }
 

@@ -58,10 +58,10 @@ namespace DroneDepot.City.OldGenerator
 
         public Road GetRoad(RoadNode toNode)
         {
-            foreach (var node in roads)
+            foreach (var road in roads)
             {
-                if (node.GetOtherNode(this) == toNode)
-                    return node;
+                if (road.GetOtherNode(this) == toNode)
+                    return road;
             }
             return null;
         }
